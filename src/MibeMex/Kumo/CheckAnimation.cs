@@ -1,0 +1,135 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using MibeMex.Utils;
+
+namespace MibeMex.Kumo
+{
+    public class CheckAnimation : MonoBehaviour
+    {
+        [System.Serializable]
+        public struct AnimatorLink
+        {
+            public AnimatorLinker linker;
+            public string[] validAnimation;
+            [NonSerialized]
+            public int id;
+        }
+
+        /// <summary>
+        /// A static count of global-win checkers still pending, shared across every instance in the
+        /// scene.
+        /// </summary>
+        private static int wintoBeDone = 0;
+
+        public AnimatorLink[] animatorsToCheck;
+        public Consequence[] toTrigger;
+        public bool triggerOnlyOnce = true;
+        public bool usedByGlobalWin = false;
+        private bool wasTrigger = false;
+
+        void Start()
+        {
+            if (usedByGlobalWin)
+            {
+                wintoBeDone++;
+            }
+
+            for (int i = 0; i < animatorsToCheck.Length; i++)
+            {
+                List<int> integers = new List<int>();
+                foreach (var validAnimation in animatorsToCheck[i].validAnimation)
+                {
+                    // Names are turned into hashes so they can be compared with animator state
+                    // hashes.
+                    integers.Add(Animator.StringToHash(validAnimation));
+                }
+
+                if (animatorsToCheck[i].linker != null)
+                    animatorsToCheck[i].id = animatorsToCheck[i].linker.LinkCheckAnimation(integers.ToArray(), UpdateAnimators);
+            }
+        }
+
+        void OnDestroy ()
+        {
+            // Takes back this instance's pending count, so destroyed puzzles do not block victory.
+            if (usedByGlobalWin && !wasTrigger)
+            {
+                wintoBeDone--;
+            }
+        }
+
+        public void UpdateAnimators()
+        {
+            for (int i = 0; i < animatorsToCheck.Length; i++)
+            {
+                // Every linked animator has to be in a valid state; the first one that is not ends
+                // the check.
+                if (!animatorsToCheck[i].linker.IsInWinState(animatorsToCheck[i].id))
+                    return;
+            }
+            Win();
+        }
+
+        [ContextMenu("Force Win")]
+        public void Win ()
+        {
+            foreach (var action in toTrigger)
+            {
+                action.Resolve();
+            }
+
+            if (triggerOnlyOnce)
+            {
+                foreach (var an in animatorsToCheck)
+                {
+                    an.linker.UnLinkCheckAnimation(an.id);
+                }
+            }
+
+            // wasTrigger makes sure each instance lowers the count at most once, even if Win
+            // repeats.
+            if (usedByGlobalWin && !wasTrigger)
+            {
+                wasTrigger = true;
+                wintoBeDone--;
+
+                if (wintoBeDone == 0)
+                    Victory.End();
+            }
+        }
+
+        [ContextMenu("Force Win De Super Fort")]
+        public void SuperWin()
+        {
+            foreach (var action in toTrigger)
+            {
+                action.Resolve();
+            }
+
+            if (triggerOnlyOnce)
+            {
+                foreach (var an in animatorsToCheck)
+                {
+                    an.linker.UnLinkCheckAnimation(an.id);
+                }
+            }
+
+            foreach (var an in animatorsToCheck)
+            {
+                // Forces each animator into its first valid state so the scene shows the solved
+                // pose.
+                an.linker.animator.Play(an.validAnimation[0]);
+            }
+
+            if (usedByGlobalWin && !wasTrigger)
+            {
+                wintoBeDone--;
+                wasTrigger = true;
+
+                if (wintoBeDone == 0)
+                    Victory.End();
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace MibeMex.Tools
+{
+	public enum Axis
+	{
+		X,
+		Y,
+		Z,
+	}
+}
