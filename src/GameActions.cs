@@ -100,8 +100,8 @@ public abstract class GameActions {
 	}
 
 	/// <summary>
-	/// Depth-first search returning the first match; the name test is applied at the starting node
-	/// with the given case rule, but children are always compared case-insensitively.
+	/// Depth-first search returning the first match; the name test is applied at every node with the
+	/// given case rule.
 	/// </summary>
 	public static T GetComponentHierarchy<T>(Transform from, string name, bool caseSensitive = false) {
 		T toReturn;
@@ -110,7 +110,7 @@ public abstract class GameActions {
 		}
 		for(int i = 0;i<from.childCount;i++) {
 			if(from.GetChild(i) != null) {
-				if(!IsNull<T>(toReturn = GetComponentHierarchy<T>(from.GetChild(i), name, false))) {
+				if(!IsNull<T>(toReturn = GetComponentHierarchy<T>(from.GetChild(i), name, caseSensitive))) {
 					return toReturn;
 				}
 			}
@@ -142,7 +142,7 @@ public abstract class GameActions {
 	}
 
 	/// <summary>
-	/// Unlike the single-result search, children keep the caller's case rule, and every matching
+	/// As in the single-result search, children keep the caller's case rule; every matching
 	/// node contributes all its components.
 	/// </summary>
 	public static T[] GetComponentsHierarchy<T>(Transform from, string contains, bool caseSensitive = false) {

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using MibeMex.Kumo.Tuto;
 using System.Collections.Generic;
 using MibeMex.Utils;
 

@@ -3,7 +3,7 @@ using UnityEngine.EventSystems;
 
 namespace MibeMex.Kumo
 {
-    public class EyeLookingKumo : MonoPango
+    public class EyeLookingKumo : GarbeRix
     {
 
         public float radiusMax;
