@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 
 namespace UnityEngine
@@ -64,21 +65,36 @@ namespace UnityEngine
             ReloadScripts();
         }
 
+        static Dictionary<FieldInfo, object> _statics;
+
+        /// <summary>Puts the scripts' static fields back to the values they had when the player loaded them.</summary>
         static void ReloadScripts()
         {
-            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies().Where(a => a.GetName().Name == "Assembly-CSharp"))
+            if (_statics == null)
             {
+                _statics = new Dictionary<FieldInfo, object>();
+                Assembly scripts;
+                try { scripts = Assembly.Load("Assembly-CSharp"); }
+                catch (IOException) { return; }
                 var types = new HashSet<Type>();
-                foreach (var t in asm.GetTypes())
-                    for (var b = t; b != null && b.Assembly == asm; b = b.BaseType)
+                foreach (var t in scripts.GetTypes())
+                    for (var b = t; b != null && b.Assembly == scripts; b = b.BaseType)
                         if (!b.ContainsGenericParameters && !b.Name.StartsWith("<")) types.Add(b);
                 foreach (var t in types)
                 {
+                    RuntimeHelpers.RunClassConstructor(t.TypeHandle);
                     foreach (var f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                        if (!f.IsLiteral && !f.IsInitOnly) f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-                    t.TypeInitializer?.Invoke(null, null);
+                        if (!f.IsLiteral && !f.IsInitOnly) _statics[f] = Fresh(f.GetValue(null));
                 }
             }
+            foreach (var pair in _statics) pair.Key.SetValue(null, Fresh(pair.Value));
+        }
+
+        static object Fresh(object value)
+        {
+            if (value is Array array) return array.Clone();
+            if (value is System.Collections.IList && value.GetType().IsGenericType) return Activator.CreateInstance(value.GetType(), value);
+            return value;
         }
 
         /// <summary>Registers the builder of a scene, as the editor's scene file would hold it.</summary>
