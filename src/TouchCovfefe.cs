@@ -102,7 +102,7 @@ public class TouchCovfefe : MonoBehaviour {
 				break;
 			}
 			yield return wait;
-		}while(time < data.time);
+		}while(time <= data.time);
 	}
 
 	void UpdateRotation(Data data, float time){

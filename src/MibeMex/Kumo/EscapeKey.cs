@@ -6,7 +6,7 @@ namespace MibeMex.Kumo
     {
         public LoadScene loadScene;
         public Animator animator;
-        private float lastExit = -1f;
+        private float lastExit = float.NegativeInfinity;
 
         private void Start()
         {

@@ -19,6 +19,7 @@ namespace MibeMex.Kumo
         void Awake()
         {
             instance = this;
+            isAllLoaded = false;
         }
 
         void Start()

@@ -84,10 +84,10 @@ namespace MibeMex.Tools
         {
             // Stops a second download from running alongside the first.
             if (started) yield break;
+            started = true;
 
             // Waiting one frame lets Link be set before the download begins.
             yield return null;
-            started = true;
 
             for (int i = 0; i < files.Length; i++)
             {
