@@ -206,7 +206,6 @@ namespace UnityEngine
                 }
             }
         }
-        public bool isActiveAndEnabled { get { return _enabled && _go.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -273,9 +272,7 @@ namespace UnityEngine
         }
 
         public Vector3 localPosition { get { return _lp; } set { _lp = value; } }
-        public Quaternion localRotation { get { return _lr; } set { _lr = value; } }
         public Vector3 localScale { get { return _ls; } set { _ls = value; } }
-        public Vector3 localEulerAngles { get { return _lr.eulerAngles; } set { _lr = Quaternion.Euler(value); } }
 
         public Vector3 position
         {
