@@ -219,7 +219,7 @@ namespace UnityEngine
         }
 
         /// <summary>Calls a script's method by its name, whatever its access, as the engine calls its messages.</summary>
-        public static bool Send(Component c, string message, params object[] args)
+        internal static bool Send(Component c, string message, params object[] args)
         {
             if (!(c is Behaviour)) return false;
             var key = (c.GetType(), message, args.Length);
