@@ -37,7 +37,7 @@ static class Program
         Host.Asset("FX/FxSetup", fxSetup);
 
         Kumo_Input cloud = null; CameraPosition cam = null; Hen hen = null; Vehicle car = null;
-        AnimatorLinker house = null; GameObject roof = null, rainbow = null, den = null, renard = null;
+        AnimatorLinker house = null; GameObject roof = null, rainbow = null, den = null, renard = null, farHills = null;
         Host.Play(() =>
         {
             Add<WorldPlacement>("World", null, 0, 0);
@@ -77,9 +77,6 @@ static class Program
             cam.cameraBackgroundColorInStrike = Gradient(Color.white, new Color(0.2f, 0.2f, 0.3f));
             var hills = Add<MeshRenderer>("Hills", null, 0, 0);
             hills.tag = "Background";
-            var parallax = hills.gameObject.AddComponent<AddParallaxBackground>();
-            parallax.delayParalaxe = true;
-            parallax.timeBeforeAdd = 1;
             var face = new GameObject("Face");
             face.transform.position = new Vector3(3, 9, 0);
             Add<EyeLookingKumo>("Eye", face.transform, 3, 9).radiusMax = 0.3f;
@@ -102,6 +99,12 @@ static class Program
             rainbow = new GameObject("Rainbow");
             rainbow.SetActive(false);
             Add<Victory>("Victory", null, 0, 0).toEnable = new[] { rainbow };
+            // A layer hidden at load: once shown, it joins the parallax a second later.
+            farHills = new GameObject("Far hills") { tag = "Background" };
+            farHills.SetActive(false);
+            var parallax = farHills.AddComponent<AddParallaxBackground>();
+            parallax.delayParalaxe = true;
+            parallax.timeBeforeAdd = 1;
         });
 
         Host.SetAxis("Horizontal", 1);
@@ -110,6 +113,7 @@ static class Program
             Host.Frame();
             if (frame == 0)
                 Console.WriteLine("Selected character only: Renard shown {0}, its empty den shown {1}", renard.activeSelf, den.activeSelf);
+            if (frame == 30) farHills.SetActive(true);
             if (frame % 30 == 0) Print(cloud, cam, hen, car, house);
         }
         Host.SetAxis("Horizontal", 0);

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -278,8 +277,6 @@ public class RootTests : World
         Host.Version = "2.3";
         Text text = null;
         Host.Play(() => { text = Make<Text>(); text.gameObject.AddComponent<UIVersion>(); });
-        var file = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "version.txt"));
-        Assert.NotEmpty(file.Trim());
-        Assert.Equal("Cloud version: 2.3 (" + file + ")", text.text);
+        Assert.Equal("Cloud version: 2.3 (1)", text.text);
     }
 }

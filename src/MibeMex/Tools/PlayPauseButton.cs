@@ -1,25 +1,25 @@
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace MibeMex.Tools
 {
 	/// <summary>
-	/// The video's play/pause button: shows the pause icon while playing, the play icon otherwise.
+	/// The video's play/pause button: its image shows the pause icon while playing, the play icon otherwise.
 	/// </summary>
+	[RequireComponent(typeof(RawImage))]
 	public class PlayPauseButton : MonoBehaviour
 	{
-		public GameObject playIcon;
-		public GameObject pauseIcon;
+		public Texture playIcon;
+		public Texture pauseIcon;
 
 		public void OnPlay()
 		{
-			playIcon.SetActive(false);
-			pauseIcon.SetActive(true);
+			GetComponent<RawImage>().texture = pauseIcon;
 		}
 
 		public void OnPause()
 		{
-			playIcon.SetActive(true);
-			pauseIcon.SetActive(false);
+			GetComponent<RawImage>().texture = playIcon;
 		}
 	}
 }
