@@ -154,7 +154,18 @@ public class DownloadTests : World, IDisposable
         Assert.Equal("assets/a.prefab", m.datas[0].mainAssetPrefab);
         Assert.Equal(1, Hits("a"));
 
-        Put("m.manifest", Manifest(2, ("b", 2)));
+        // A failed fetch of a newer bundle: a later start with a newer list fetches it.
+        Put("a.manifest", Manifest(2)); fails["a"] = 1;
+        Put("m.manifest", Manifest(2, ("a", 1), ("b", 2)));
+        Load("a", Fetch("m.manifest"));
+        Assert.Equal(url + "a.manifest", failed);
+        failed = null;
+        Put("m.manifest", Manifest(3, ("a", 1), ("b", 2)));
+        m = Fetch("m.manifest");
+        Load("a", m);
+        Assert.Equal("assets/changed.prefab", m.datas[0].mainAssetPrefab);
+
+        Put("m.manifest", Manifest(4, ("b", 2)));
         Assert.True(Fetch("m.manifest").shouldUpdate);
         Assert.False(File.Exists(Cache("a")) || File.Exists(Cache("a.manifest")));
         Assert.Null(failed);
@@ -237,9 +248,11 @@ public class DownloadTests : World, IDisposable
         var res = Res<VideoPlayerResources>(new[] { "poster.png", "clip.mp4" });
         res.Link = url + "v/";
         var vp = res.GetComponent<VideoPlayer>();
-        Assert.True(Host.RunUntil(() => loads == 2));
+        Assert.True(Host.RunUntil(() => loads == 1));
         Assert.Equal(1, reloads);
         Assert.Equal(VideoSource.Url, vp.source);
         Assert.Equal(AssetsDownloader.Instance.GetCachePath + "clip.mp4", vp.url);
+        Host.Frames(5);
+        Assert.Equal(1, loads);
     }
 }

@@ -119,12 +119,15 @@ public class ToolsTests : World
         Exit e = null;
         Host.Play(() => e = Make<Exit>());
         Assert.Same(e, Exit.Instance);
-        Host.Reset();
-        Host.Play(() => { });
+        Host.Scene("Empty", () => { });
+        Host.LoadScene("Empty");
+        Assert.False(e);
         e = Exit.Instance;
-        Host.LoadScene("Main");
+        Host.LoadScene("Empty");
         Assert.True(e);
         Assert.Same(e, Exit.Instance);
+        Application.Quit();
+        Assert.Null(Exit.Instance);
     }
 
     [Fact]

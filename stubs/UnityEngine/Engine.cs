@@ -59,7 +59,11 @@ namespace UnityEngine
         public static NetworkReachability internetReachability { get { return Host.Reachability; } }
         public static bool isPlaying { get { return true; } }
         public static void OpenURL(string url) { Host.OpenedUrls.Add(url); }
-        public static void Quit() { Host.QuitRequested = true; }
+        public static void Quit()
+        {
+            Host.QuitRequested = true;
+            foreach (var b in Host._behaviours.ToArray()) Host.Send(b, "OnApplicationQuit");
+        }
     }
 
     public static class SystemInfo

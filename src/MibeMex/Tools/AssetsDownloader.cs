@@ -233,9 +233,9 @@ namespace MibeMex.Tools
                     if (File.Exists(assetsCachePath + bundleDatas.name + ".manifest"))
                         bundleDatas.oldVersion = GetVersionFile(assetsCachePath + bundleDatas.name + ".manifest");
 
-                    // The manifest is written before the bundle fetch, so a failed fetch leaves
-                    // the new version on disk and the next check will not see it as newer.
-                    FileHandler.WriteFile(assetsCachePath + bundleDatas.name + ".manifest", www.bytes);
+                    // The manifest is cached only once the bundle is fetched, so after a failed
+                    // fetch the next check still sees it as newer.
+                    byte[] manifest = www.bytes;
 
                     www = new WWW(pathGlobal + bundleDatas.name);
 
@@ -252,6 +252,7 @@ namespace MibeMex.Tools
                         yield break;
                     }
 
+                    FileHandler.WriteFile(assetsCachePath + bundleDatas.name + ".manifest", manifest);
                     FileHandler.WriteFile(assetsCachePath + bundleDatas.name, www.bytes);
 
                     SetDataBundle(bundleDatas, assetsCachePath + bundleDatas.name, www);

@@ -10,8 +10,8 @@ namespace MibeMex.Tools
 		{
 			get
 			{
-				// Once any instance has been destroyed, this returns null for the rest of the run,
-				// so no new object gets created while the game shuts down.
+				// Once the application quits, this returns null, so no new object gets created
+				// while the game shuts down.
 				if (appQuit)
 		        {
 		            return null;
@@ -42,11 +42,15 @@ namespace MibeMex.Tools
 			}
 		}
 		/// <summary>
-		/// Destroying a singleton for any reason, not just on quit, also sets appQuit.
+		/// A destroyed singleton is found again, or made anew, on the next call.
 		/// </summary>
 		private void OnDestroy()
 		{
 		    _instance = null;
+		}
+
+		private void OnApplicationQuit()
+		{
 		    appQuit = true;
 		}
 	}

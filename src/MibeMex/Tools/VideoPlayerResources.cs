@@ -39,10 +39,13 @@ namespace MibeMex.Tools
                 }
             }
 
-            // With no video cached, the files are fetched again, yet the load event below still
-            // fires.
+            // With no video cached, the files are fetched again, and that download raises the
+            // load event once the video is there.
             if(!loaded)
+            {
                 Redownload();
+                return;
+            }
 
             base.Load();
 
