@@ -55,11 +55,10 @@ public abstract class GameActions {
 	public static void PlaySound(AudioSource s, AudioClip[] clip, bool random){
 		if(clip == null) return;
 
-		// Without random every clip is assigned and played in turn on the same source, so only the
-		// last clip in the array ends up audible.
+		// Without random every clip is played on the source as a one-shot, so all of them are heard.
 		if(!random) {
 			for(int i = 0;i<clip.Length;i++) {
-				PlaySound(s, clip[i]);
+				if(s != null && clip[i] != null) s.PlayOneShot(clip[i]);
 			}
 		}
 		else {if(clip != null && clip.Length > 0) PlaySound(s, clip[UnityEngine.Random.Range(0,clip.Length)]);}

@@ -186,20 +186,27 @@ public class KumoTests : World
     public void FxEmitters_ShareTheirTypesPooledSystem_AtItsRatePlaceAndSpeed()
     {
         var data = ScriptableObject.CreateInstance<FxPoolData>();
-        var fx = Host.Prefab(null, go => { var e = go.AddComponent<ParticleSystem>().emission; e.rateOverTime = 2; });
+        var fx = Host.Prefab(null, go =>
+        {
+            var p = go.AddComponent<ParticleSystem>(); var e = p.emission; var shape = p.shape;
+            e.rateOverTime = 2; shape.shapeType = ParticleSystemShapeType.SingleSidedEdge;
+        });
         data.fxPool = new[] { new FxPoolData.FxLinker { type = FxType.shiny, fx = fx } };
         Host.Asset("FX/FxSetup", data);
         Host.Play(() =>
         {
-            var far = Make<FxEmitter>(); far.fx = FxType.shiny; far.transform.position = new Vector3(10, 0, 0);
+            var far = Make<FxEmitter>(); far.fx = FxType.shiny; far.transform.position = new Vector3(0, 10, 0);
             var near = Make<FxEmitter>(); near.fx = FxType.shiny; near.transform.position = new Vector3(4, 0, 0); near.angularCoef = 90;
             Make<FxEmitter>().fx = FxType.fire_flame;
         });
         Host.Run(0.9f);
         var emitted = Object.FindObjectOfType<ParticleSystem>().emitted;
         Assert.Equal(4, emitted.Count);
-        Near(new Vector3(10, 0, 0), emitted[2].position); Near(new Vector3(-5, 0, 0), emitted[2].velocity);
-        Near(new Vector3(4, 0, 0), emitted[3].position); Near(new Vector3(0, -5, 0), emitted[3].velocity);
+        // Spread along the tangent, sent inward turned by angularCoef alone.
+        Assert.Equal(10, emitted[2].position.y, 3); Assert.InRange(emitted[2].position.x, -1, 1);
+        Near(new Vector3(0, -5, 0), emitted[2].velocity);
+        Assert.Equal(4, emitted[3].position.x, 3); Assert.InRange(emitted[3].position.y, -1, 1);
+        Near(new Vector3(0, -5, 0), emitted[3].velocity);
     }
 
     [Fact]
@@ -210,6 +217,7 @@ public class KumoTests : World
         Host.Play(() => { parent = new GameObject("p"); parent.transform.position = new Vector3(5, 0, 0); });
         var a = GlobalSoundEmmiter.PlaySound(clip, new Vector3(1, 2, 0));
         var b = GlobalSoundEmmiter.PlaySound(clip, new Vector3(1, 0, 0), parent: parent.transform);
+        var slow = GlobalSoundEmmiter.PlaySound(clip, pitch: .5f);
         Assert.Equal(new Vector3(1, 2, 0), a.transform.position);
         Assert.Equal(new Vector3(6, 0, 0), b.transform.position);
         Assert.Same(parent.transform, b.transform.parent);
@@ -218,8 +226,11 @@ public class KumoTests : World
         Assert.True(b.gameObject.activeSelf);
         Host.Run(0.2f);
         Assert.False(a.gameObject.activeSelf || b.gameObject.activeSelf);
+        Assert.True(slow.gameObject.activeSelf);
         Assert.Same(a.transform.parent, b.transform.parent);
         Assert.Same(a, GlobalSoundEmmiter.PlaySound(clip));
+        Host.Run(0.5f);
+        Assert.False(slow.gameObject.activeSelf);
     }
 
     [Fact]
@@ -235,20 +246,20 @@ public class KumoTests : World
             var fake = new GameObject("fake");
             fake.transform.position = new Vector3(-5, 0, 0);
             s = Make<Spawner>();
-            s.toSpawn = toSpawn; s.root = root; s.fakeRoot = fake; s.limit = 1; s.limitSpawnQuantity = true;
+            s.toSpawn = toSpawn; s.root = root; s.fakeRoot = fake; s.limit = 2; s.limitSpawnQuantity = true;
             s.soundAboveLimit = beep; s.increaseSpriteSortingOrder = 2;
             l = Make<SpawnerList>();
             l.toSpawn = toSpawn; l.root = l.gameObject; l.toSpawnRandom = new[] { other }; l.timeBetweenRandomSpawn = 1;
         });
         s.SpawnObject(); s.SpawnObject();
         Assert.Null(Object.FindObjectOfType<AudioSource>());
-        s.SpawnObject();
+        s.SpawnObject(); s.SpawnObject();
         Assert.Equal(2, root.transform.childCount);
         var first = root.transform.GetChild(0);
         Assert.Equal(new Vector3(-5, 0, 0), first.position);
         Assert.Equal(90f, first.eulerAngles.z, 3);
         Assert.Equal(new[] { 3, 5 }, root.GetComponentsInChildren<SpriteRenderer>().Select(r => r.sortingOrder));
-        Assert.Contains(beep, Object.FindObjectOfType<AudioSource>().played);
+        Assert.Equal(2, Object.FindObjectsOfType(typeof(AudioSource)).Count(a => ((AudioSource)a).played.Contains(beep)));
         l.SpawnObject(); l.SpawnObject(); l.SpawnObject();
         Assert.Equal("A(Clone) B(Clone) A(Clone)", string.Join(" ", l.transform.Cast<Transform>().Select(t => t.name)));
     }

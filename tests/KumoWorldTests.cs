@@ -146,7 +146,8 @@ public class KumoWorldTests : World
         Host.Frames(9);
         Assert.Equal(0, Mathf.DeltaAngle(0, cam.transform.eulerAngles.z), 3);
         Assert.Equal(0, CameraPosition.quater);
-        for (int i = 0; i < 120; i++)
+        // Past 0/360 on the way.
+        for (int i = 0; i < 480; i++)
         {
             Host.Frame();
             Assert.InRange(Mathf.DeltaAngle(cam.transform.eulerAngles.z, kumo.transform.eulerAngles.z), 0, 30.01f);
@@ -241,6 +242,7 @@ public class KumoWorldTests : World
         {
             Make<WorldPlacement>();
             var road = L("road", 0, 10);
+            foreach (var n in road.nodes) n.position.y = Mathf.Max(0, n.position.x - 5) / 2;
             car = Make<Vehicle>();
             car.transform.position = new Vector3(3, 0);
             LineFollower Wheel(float x)
@@ -259,14 +261,19 @@ public class KumoWorldTests : World
         for (int i = 0; i < 240; i++)
         {
             Host.Frame();
-            float front = car.wheelFront.transform.position.x, back = car.wheelBack.transform.position.x;
-            Assert.Equal(2, front - back, 3);
-            Assert.Equal((front + back) / 2, car.transform.position.x, 3);
-            most = Mathf.Max(most, front);
+            Vector3 front = car.wheelFront.transform.position, back = car.wheelBack.transform.position;
+            Assert.InRange((front - back).magnitude, 1.9f, 2.001f);
+            Assert.Equal(0, (car.transform.position + car.transform.rotation * new Vector3(1, 0) - front).magnitude, 3);
+            most = Mathf.Max(most, front.x);
         }
         Assert.Equal(10, most, 3);
         Assert.Equal(-1, car.car_Renderer.transform.localScale.x);
         Assert.True(car.wheelFront.transform.position.x < 9);
+
+        Host.Play(() => { Make<WorldPlacement>(); car = Make<Vehicle>(); car.wheelFront = Make<LineFollower>("w", car.transform); });
+        Host.Frames(3);
+        Assert.False(car.enabled);
+        Assert.Equal(new[] { "Error: Vehicle: wheel not set" }, Host.Logs);
     }
 
     [Fact]

@@ -93,8 +93,8 @@ public class RootTests : World
         GameActions.PlaySound(s, x);
         GameActions.PlaySound(null, x);
         GameActions.PlaySound(s, (AudioClip)null);
-        GameActions.PlaySound(s, new[] { x, y });
-        Assert.Equal(new[] { x, x, y }, s.played);
+        GameActions.PlaySound(s, new[] { x, null, y });
+        Assert.Equal(new[] { x, x, y }, s.playing);
         GameActions.PlaySound(s, new[] { x, y }, true);
         Assert.Equal(4, s.played.Count);
         Assert.Contains(s.played[3], new[] { x, y });

@@ -48,7 +48,10 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
         /// <summary>Each clip that Play was asked to play, in order.</summary>
         [NonSerialized] public List<AudioClip> played = new List<AudioClip>();
-        public void Play() { isPlaying = true; played.Add(clip); }
+        /// <summary>What sounds now: Play restarts the source on its clip, PlayOneShot adds a clip over it.</summary>
+        [NonSerialized] public List<AudioClip> playing = new List<AudioClip>();
+        public void Play() { isPlaying = true; played.Add(clip); playing.Clear(); playing.Add(clip); }
+        public void PlayOneShot(AudioClip shot) { played.Add(shot); playing.Add(shot); }
     }
 
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }

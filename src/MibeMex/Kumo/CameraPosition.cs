@@ -162,9 +162,9 @@ namespace MibeMex.Kumo
 
             var deltaRotation = (kumoRotation) - (cameraRotation);
             float resultRotation = cameraRotation;
-            // Angular speed in degrees per second; this goes wrong on the frame where the angle
-            // wraps past 0/360.
-            float kumoSpeedTmp = Mathf.Abs(_kumoLastPosition - kumoRotation) / Time.deltaTime;
+            // Angular speed in degrees per second, from the shortest angle between the two frames,
+            // so the wrap past 0/360 counts as a small step.
+            float kumoSpeedTmp = Mathf.Abs(Mathf.DeltaAngle(_kumoLastPosition, kumoRotation)) / Time.deltaTime;
 
             // Brings the delta into -180..180, so that 350 to 10 counts as -20.
             if (Mathf.Abs(deltaRotation) > 180)

@@ -148,16 +148,12 @@ namespace MibeMex.Kumo
 
                 for (int x = 0; x < fxPoolRuntime[i].registers.Count; x++)
                 {
-                    // Atan2 gives radians, while GetPosition and GetVelocity treat angle as
-                    // degrees.
-                    float angle = Mathf.Atan2(fxPoolRuntime[i].registers[x].transform.position.y, fxPoolRuntime[i].registers[x].transform.position.x);
-
                     // Catches up on all emissions that are due, so a slow frame emits several
                     // particles. A rate of zero gives an infinite step and stops the emitter.
                     while (fxPoolRuntime[i].lastEmmit[x] <= Time.time)
                     {
-                        fxPoolRuntime[i].fxEmit.position = GetPosition(fxPoolRuntime[i].registers[x].transform.position,fxPoolRuntime[i].fxSystem.shape, angle);
-                        fxPoolRuntime[i].fxEmit.velocity = GetVelocity(fxPoolRuntime[i].registers[x].transform.position, fxPoolRuntime[i].fxSystem.main.startSpeed, angle + fxPoolRuntime[i].registers[x].angularCoef);
+                        fxPoolRuntime[i].fxEmit.position = GetPosition(fxPoolRuntime[i].registers[x].transform.position,fxPoolRuntime[i].fxSystem.shape, 0);
+                        fxPoolRuntime[i].fxEmit.velocity = GetVelocity(fxPoolRuntime[i].registers[x].transform.position, fxPoolRuntime[i].fxSystem.main.startSpeed, fxPoolRuntime[i].registers[x].angularCoef);
 
                         fxPoolRuntime[i].fxSystem.Emit(fxPoolRuntime[i].fxEmit, 1);
                         fxPoolRuntime[i].lastEmmit[x] += 1 / GetMinMax(fxPoolRuntime[i].fxSystem.emission.rateOverTime);

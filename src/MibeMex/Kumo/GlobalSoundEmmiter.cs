@@ -101,8 +101,8 @@ namespace MibeMex.Kumo
                 }
                 else
                 {
-                    // Waits on clip length in scaled time, without allowing for pitch.
-                    yield return new WaitForSeconds(source.clip.length);
+                    // Waits on clip length at its pitch, in scaled time.
+                    yield return new WaitForSeconds(source.clip.length / source.pitch);
                 }
                 source.gameObject.SetActive(false);
                 // Moved back under the pool so the source survives if the parent it played under

@@ -33,9 +33,9 @@ namespace MibeMex.Kumo{
 		}
 
 		public void SpawnObject () {
-			// Spawning is allowed while _qt <= limit, so a limit of 3 allows four spawns. _qt is
+			// Spawning is allowed while _qt < limit, so a limit of 3 allows three spawns. _qt is
 			// only incremented here.
-			if(!limitSpawnQuantity || _qt <= limit)
+			if(!limitSpawnQuantity || _qt < limit)
 			{
 				
 				GameObject spawned;
@@ -79,7 +79,7 @@ namespace MibeMex.Kumo{
 				spawned.transform.LookOriginTransform();
 				if(limitSpawnQuantity)
 				 	_qt++;
-			 }else if( _qt > limit){
+			 }else{
 		 		GlobalSoundEmmiter.PlaySound(soundAboveLimit,transform.position,1);
 			 }
 		}

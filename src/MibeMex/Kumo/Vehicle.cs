@@ -25,6 +25,11 @@ namespace MibeMex.Kumo{
 		float _anglePerMeters = 1;
 
 		void Awake(){
+			if(wheelFront == null || wheelBack == null){
+				Debug.LogError("Vehicle: wheel not set");
+				enabled = false;
+				return;
+			}
 			wheelFront.enabled = false;
 			wheelBack.enabled = false;
 
@@ -49,10 +54,6 @@ namespace MibeMex.Kumo{
 			wheelBack.Attached();
 			wheelFront.Move(_distanceBetweenWheels); // Move front of _distanceBetweenWheels , back will be attached
 
-			if(wheelFront == null || wheelBack == null){
-				Debug.LogError("Vehicle: wheel not set");
-				enabled = false;
-			}
 			base.DelayStart();
 		}
 		
@@ -77,9 +78,9 @@ namespace MibeMex.Kumo{
 			// gives 2°/s.
 			orientation = orientation * orientation / 2;
 			transform.eulerAngles = new Vector3(0,0,Mathf.MoveTowardsAngle(transform.eulerAngles.z,countZRotation,orientation*Time.deltaTime));
-			// The body is placed so the front wheel's local offset, rotated by the track angle
-			// rather than the smoothed body angle, lands on the front wheel.
-			transform.position = wheelFront.transform.position - (Quaternion.Euler(0,0,countZRotation)*_frontWheelLocalPosition);
+			// The body is placed so the front wheel's local offset, rotated by the body's own
+			// angle, lands on the front wheel's saved point.
+			transform.position = tmpPos - (transform.rotation*_frontWheelLocalPosition);
 			wheelFront.transform.position = tmpPos;
 			wheelBack.transform.position = tmpPosB;
 			wheelFront.speed = speed*speedDirection;
