@@ -46,7 +46,7 @@ namespace UnityEngine
         public float pitch = 1, volume = 1;
         public bool loop;
         public bool isPlaying { get; private set; }
-        /// <summary>Each clip that Play was asked to play, in order.</summary>
+        /// <summary>Each clip that Play or PlayOneShot was asked to play, in order.</summary>
         [NonSerialized] public List<AudioClip> played = new List<AudioClip>();
         /// <summary>What sounds now: Play restarts the source on its clip, PlayOneShot adds a clip over it.</summary>
         [NonSerialized] public List<AudioClip> playing = new List<AudioClip>();

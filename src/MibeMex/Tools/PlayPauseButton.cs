@@ -4,7 +4,8 @@ using UnityEngine.UI;
 namespace MibeMex.Tools
 {
 	/// <summary>
-	/// The video's play/pause button: its image shows the pause icon while playing, the play icon otherwise.
+	/// The video's play/pause button: its image shows the pause icon while playing, the play icon
+	/// otherwise.
 	/// </summary>
 	[RequireComponent(typeof(RawImage))]
 	public class PlayPauseButton : MonoBehaviour
