@@ -172,13 +172,19 @@ public class DownloadTests : World, IDisposable
     }
 
     [Fact]
-    public void Downloader_RefusesNameLeavingCache()
+    public void Downloader_RefusesNameLeavingCacheOrNotListed()
     {
         Put("m.manifest", Manifest(1, ("..", 1)));
         var m = Fetch("m.manifest");
         Load("..", m);
         Assert.Equal(url + "...manifest", failed);
         Assert.Equal(0, Hits("...manifest"));
+        for (int i = 0; i < 2; i++)
+        {
+            failed = null;
+            Load("b", m);
+            Assert.Equal(url + "b.manifest", failed);
+        }
     }
 
     [Fact]
@@ -238,6 +244,12 @@ public class DownloadTests : World, IDisposable
         res.VersionDifference = 0;
         Assert.Equal(3, loads);
         Assert.Equal(2, Hits("r/a.txt"));
+
+        // Deactivated while downloading: the next activation downloads again.
+        res.VersionDifference = 1;
+        res.gameObject.SetActive(false);
+        res.gameObject.SetActive(true);
+        Assert.True(Host.RunUntil(() => loads == 4));
     }
 
     [Fact]

@@ -168,7 +168,10 @@ public class ToolsTests : World
         Host.Play(() =>
         {
             v = Make<VideoPlayerToRawImage>(); o = Make<VideoPlayerToRawImage>();
-            v.GetComponent<VideoPlayer>().clip = o.GetComponent<VideoPlayer>().clip = new VideoClip { length = 2 };
+            v.GetComponent<VideoPlayer>().clip = new VideoClip { length = 2 };
+            var url = o.GetComponent<VideoPlayer>();
+            url.source = VideoSource.Url; url.length = 2;
+            Make<Slider>("os", o.transform);
             b = Make<PlayPauseButton>("b", v.transform);
             b.GetComponent<RawImage>().texture = b.playIcon = new Texture();
             b.pauseIcon = new Texture();
@@ -196,6 +199,7 @@ public class ToolsTests : World
         v.Play();
         v.Hide();
         Assert.False(vp.isPlaying || vp.isPrepared || s.gameObject.activeSelf);
+        Assert.DoesNotContain(Host.Logs, l => l.StartsWith("Exception"));
     }
 
     [Fact]

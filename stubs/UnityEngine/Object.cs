@@ -227,6 +227,11 @@ namespace UnityEngine
         {
             if (routine != null) routine._done = true;
         }
+
+        public void StopAllCoroutines()
+        {
+            foreach (var co in Host._coroutines) if (co._owner == this) co._done = true;
+        }
     }
 
     public class ScriptableObject : Object

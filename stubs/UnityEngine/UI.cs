@@ -76,6 +76,9 @@ namespace UnityEngine.Video
         public bool isPrepared { get; private set; }
         public bool isPlaying { get; private set; }
         public double time { get; private set; }
+        /// <summary>The clip's length, or the one the host gives a video at a URL.</summary>
+        public double length { get { return clip != null ? clip.length : _urlLength; } set { _urlLength = value; } }
+        double _urlLength;
         public Texture texture { get; private set; }
         bool _preparing;
         internal readonly Dictionary<ushort, AudioSource> _audio = new Dictionary<ushort, AudioSource>();

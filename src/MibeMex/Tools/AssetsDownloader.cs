@@ -128,6 +128,7 @@ namespace MibeMex.Tools
             if (www.text.Length == 0 || !string.IsNullOrEmpty(www.error))
             {
                 Debug.Log(www.error + " " + www.url);
+                www.Dispose();
                 currDown.Remove(manifestMainPath);
                 DownloadDatas resData = downDatas;
 
@@ -194,8 +195,9 @@ namespace MibeMex.Tools
             var bundleDatas = GameActions.Find(downDatas.datas, x => x.name == Path.GetFileNameWithoutExtension(manifestPath));
             var pathGlobal = Path.GetDirectoryName(manifestPath).Replace('\\', '/').Replace(":/", "://") + "/";
 
-            // A name that would resolve outside the cache folder is reported as a failure.
-            if (bundleDatas != null && !IsInCache(bundleDatas.name))
+            // A name that is not in the manifest, or that would resolve outside the cache folder, is
+            // reported as a failure.
+            if (bundleDatas == null || !IsInCache(bundleDatas.name))
             {
                 Debug.Log(manifestPath);
                 currDown.Remove(manifestPath);
@@ -205,8 +207,6 @@ namespace MibeMex.Tools
                 yield break;
             }
 
-            // A null bundleDatas reaches here when the name is not in the manifest, and the next
-            // line then throws.
             if (downDatas.shouldUpdate || bundleDatas.shouldUpdate)
             {
                 bundleDatas.tries += 1;
@@ -218,6 +218,7 @@ namespace MibeMex.Tools
                 {
                     Debug.Log(manifestPath);
                     Debug.Log(www.error);
+                    www.Dispose();
                     currDown.Remove(manifestPath);
 
                     if (downloadFailed != null)
@@ -236,6 +237,7 @@ namespace MibeMex.Tools
                     // The manifest is cached only once the bundle is fetched, so after a failed
                     // fetch the next check still sees it as newer.
                     byte[] manifest = www.bytes;
+                    www.Dispose();
 
                     www = new WWW(pathGlobal + bundleDatas.name);
 
@@ -245,6 +247,7 @@ namespace MibeMex.Tools
                     {
                         Debug.Log(pathGlobal + bundleDatas.name);
                         Debug.Log(www.error);
+                        www.Dispose();
                         currDown.Remove(manifestPath);
 
                         if (downloadFailed != null)
@@ -266,6 +269,7 @@ namespace MibeMex.Tools
 
                     yield break;
                 }
+                www.Dispose();
             }
 
             // No update is needed, so the bundle is loaded from the local cache.
@@ -276,6 +280,7 @@ namespace MibeMex.Tools
             {
                 Debug.Log(manifestPath);
                 Debug.Log(www.error);
+                www.Dispose();
                 currDown.Remove(manifestPath);
 
                 if (downloadFailed != null)
@@ -284,6 +289,7 @@ namespace MibeMex.Tools
             }
 
             SetDataBundle(bundleDatas, assetsCachePath + bundleDatas.name, www);
+            www.Dispose();
             // Loaded from cache, so there is no version change to report.
             bundleDatas.oldVersion = bundleDatas.version;
 

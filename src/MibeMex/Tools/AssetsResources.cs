@@ -56,6 +56,13 @@ namespace MibeMex.Tools
                 StartCoroutine(Download());
         }
 
+        void OnDisable()
+        {
+            // A download cut short by the disable starts again at the next enable.
+            StopAllCoroutines();
+            started = false;
+        }
+
         protected virtual void Redownload()
         {
             loaded = false;

@@ -77,7 +77,7 @@ namespace MibeMex.Tools
 			if(ready && slider)
 			{
 				// The playback fraction from 0 to 1, which matches the slider range set in Init.
-				float val = (float)(vp.time/vp.clip.length);
+				float val = (float)(vp.time/vp.length);
 				slider.value = val;
 				lastValue = val;
 			}
