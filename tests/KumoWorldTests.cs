@@ -40,8 +40,8 @@ public class KumoWorldTests : World
     {
         var l = Make<Line>(name);
         l.nodes = new List<Line.Node>();
-        for (int x = from; x <= to + 1; x++)
-            l.nodes.Add(new Line.Node { mode = Line.EMode.TagentFull, position = new Vector3(Mathf.Min(x, to), 0) });
+        for (int x = from; x <= to; x++)
+            l.nodes.Add(new Line.Node { mode = Line.EMode.TagentFull, position = new Vector3(x, 0) });
         return l;
     }
 

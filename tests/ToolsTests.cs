@@ -245,6 +245,8 @@ public class ToolsTests : World
     public void Line_SamplesFindsTheClosestAndGivesWorldPositions()
     {
         Line a = null, b = null;
+        int id; float pos;
+        Assert.Null(Line.FindClosestLine(Vector3.zero, out id, out pos));
         Host.Play(() =>
         {
             a = MakeLine(new Vector3(10, 0), Vector3.zero, new Vector3(3, 0));
@@ -255,9 +257,10 @@ public class ToolsTests : World
         Assert.Equal("(11.20, 0.00, 0.00)", a.GetWorldPosition(.6f, 1).ToString());
         Assert.Equal("(13.00, 0.00, 0.00)", a.GetWorldPosition(.5f, 9).ToString());
         Assert.Equal("(10.00, 0.00, 0.00)", a.GetWorldPosition(.5f, -1).ToString());
-        int id; float pos;
         Assert.Same(a, Line.FindClosestLine(new Vector3(11.4f, .2f), out id, out pos));
         Assert.Equal(2, id);
+        b.gameObject.SetActive(false);
+        b.gameObject.SetActive(true);
         Assert.Same(b, Line.FindClosestLine(new Vector3(.2f, 3), out id, out pos));
         Assert.Equal(4, id);
     }
@@ -276,6 +279,7 @@ public class ToolsTests : World
         Host.Frames(2);
         Assert.Empty(b._breakNodes);
         Assert.Empty(c._breakNodes);
+        Assert.Equal(b.transform.position, b.GetWorldPosition(.5f, 0));
         Assert.Same(a, b.realRef);
         Assert.Same(a, c.realRef);
         var n = a._breakNodes;

@@ -132,6 +132,15 @@ namespace MibeMex.Utils
             _allLine.Add(this);
         }
 
+        private void OnEnable()
+        {
+            // Awake has registered it on the first enable; a later one registers it again.
+            if (addToGlobalLine && !_globalLine.Contains(this))
+                _globalLine.Add(this);
+            if (!_allLine.Contains(this))
+                _allLine.Add(this);
+        }
+
         private void OnDisable()
         {
             if (addToGlobalLine)
@@ -165,11 +174,12 @@ namespace MibeMex.Utils
                         else if (Vector3.SqrMagnitude(endPointA - endEndB) < maxDistance) {
                             // Reversing makes the matching end come first; the lengths then move
                             // back one step because each length belongs to the segment after its
-                            // point.
+                            // point, and the new last point ends the line.
                             _globalLine[f]._breakNodes.Reverse();
                             for (int y = 0; y < _globalLine[f]._breakNodes.Count - 1; y++) {
                                 _globalLine[f]._breakNodes[y].SetLength( _globalLine[f]._breakNodes[y + 1].distance);
                             }
+                            _globalLine[f]._breakNodes[_globalLine[f]._breakNodes.Count - 1].SetLength(-1);
                             actif = true;
                         }
                         if (actif) {
@@ -214,7 +224,7 @@ namespace MibeMex.Utils
                 if (nodes[i] != null && nodes[i + 1] != null)
                 {
                     // Free, Symmetrical and TagentPrev are sampled as curves; the other modes add
-                    // only the node's own position.
+                    // only the node's own position, and the last pair the final node's too.
                     if (nodes[i].mode == EMode.Free || nodes[i].mode == EMode.Symmetrical || nodes[i].mode == EMode.TagentPrev) {
 
                         // With breakPrecision 25 the step is 0.04 and the loop runs up to 1.04;
@@ -244,6 +254,10 @@ namespace MibeMex.Utils
                                 _breakNodes[_breakNodes.Count - 2].SetLength( ( _breakNodes[_breakNodes.Count - 2].position - _breakNodes[_breakNodes.Count - 1].position).magnitude);
                             
                                 }
+                            if (i == nodes.Count - 2) {
+                                _breakNodes.Add(new SmallNode(nodes[i + 1].position));
+                                _breakNodes[_breakNodes.Count - 2].SetLength( ( _breakNodes[_breakNodes.Count - 2].position - _breakNodes[_breakNodes.Count - 1].position).magnitude);
+                            }
                     
                     }
                 }
@@ -264,10 +278,13 @@ namespace MibeMex.Utils
 
         /// <summary>
         /// Index past the last segment returns the end of the final segment; a negative index
-        /// returns the start of the line.
+        /// returns the start of the line. A line of one point gives that point, an empty one its
+        /// origin.
         /// </summary>
         public Vector3 GetWorldPosition(float progressionInSegment, int segmentID)
         {
+            if (_breakNodes.Count < 2)
+                return transform.TransformPoint(_breakNodes.Count > 0 ? _breakNodes[0].position : Vector3.zero);
             if (segmentID >= _breakNodes.Count - 1)
             {
                 return GetWorldPosition(1, _breakNodes.Count - 2);
@@ -336,8 +353,9 @@ namespace MibeMex.Utils
                 }
             }
 
-            // closestLine stays null when there are no global lines, and this call then throws.
-            closestLine.FindClosestPosition(worldPosition, out segmentID, out positionOnSegement);
+            // closestLine stays null when there are no global lines or all of them are empty.
+            if (closestLine != null)
+                closestLine.FindClosestPosition(worldPosition, out segmentID, out positionOnSegement);
             return closestLine;
         }
         
