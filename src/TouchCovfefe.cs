@@ -56,10 +56,16 @@ public class TouchCovfefe : MonoBehaviour {
 	/// Each enable snaps back to the pose captured in Awake.
 	/// </summary>
 	public void OnEnable(){
-		Stop();
+		ClampEnd();
 	}
 
+	/// <summary>
+	/// Ends the running effects and snaps back to the pose captured in Awake.
+	/// </summary>
 	public void Stop(){
+		foreach(var co in _coroutines){
+			if(co != null) CoroutineHolder.instance.StopCoroutine(co);
+		}
 		ClampEnd();
 	}
 

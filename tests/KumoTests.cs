@@ -119,6 +119,7 @@ public class KumoTests : World
         Assert.Throws<KeyNotFoundException>(() => linker.IsInWinState(a.animatorsToCheck[0].id));
         Object.Destroy(c.gameObject);
         Host.Frame();
+        Assert.Throws<KeyNotFoundException>(() => linker.IsInWinState(c.animatorsToCheck[0].id));
         Assert.False(shown.activeSelf);
         b.SuperWin();
         Assert.Equal(H("Won"), linker.animator.GetCurrentAnimatorStateInfo(0).shortNameHash);
@@ -231,6 +232,13 @@ public class KumoTests : World
         Assert.Same(a, GlobalSoundEmmiter.PlaySound(clip));
         Host.Run(0.5f);
         Assert.False(slow.gameObject.activeSelf);
+        // A loop with no release condition comes back once it is stopped.
+        var loop = GlobalSoundEmmiter.PlaySound(clip, loop: true);
+        Host.Run(1);
+        Assert.True(loop.gameObject.activeSelf);
+        loop.Stop();
+        Host.Frame();
+        Assert.False(loop.gameObject.activeSelf);
     }
 
     [Fact]

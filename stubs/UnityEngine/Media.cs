@@ -52,6 +52,7 @@ namespace UnityEngine
         [NonSerialized] public List<AudioClip> playing = new List<AudioClip>();
         public void Play() { isPlaying = true; played.Add(clip); playing.Clear(); playing.Add(clip); }
         public void PlayOneShot(AudioClip shot) { played.Add(shot); playing.Add(shot); }
+        public void Stop() { isPlaying = false; playing.Clear(); }
     }
 
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }

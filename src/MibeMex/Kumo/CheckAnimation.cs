@@ -27,6 +27,10 @@ namespace MibeMex.Kumo
         public bool triggerOnlyOnce = true;
         public bool usedByGlobalWin = false;
         private bool wasTrigger = false;
+        /// <summary>
+        /// True while this check's links are registered with their linkers.
+        /// </summary>
+        private bool linked = false;
 
         void Start()
         {
@@ -48,6 +52,7 @@ namespace MibeMex.Kumo
                 if (animatorsToCheck[i].linker != null)
                     animatorsToCheck[i].id = animatorsToCheck[i].linker.LinkCheckAnimation(integers.ToArray(), UpdateAnimators);
             }
+            linked = true;
         }
 
         void OnDestroy ()
@@ -57,6 +62,15 @@ namespace MibeMex.Kumo
             {
                 wintoBeDone--;
             }
+            // Drops its links too, so the linkers that outlive it stop calling this check.
+            if (linked)
+            {
+                foreach (var an in animatorsToCheck)
+                {
+                    if (an.linker != null)
+                        an.linker.UnLinkCheckAnimation(an.id);
+                }
+            }
         }
 
         public void UpdateAnimators()
@@ -64,8 +78,8 @@ namespace MibeMex.Kumo
             for (int i = 0; i < animatorsToCheck.Length; i++)
             {
                 // Every linked animator has to be in a valid state; the first one that is not ends
-                // the check.
-                if (!animatorsToCheck[i].linker.IsInWinState(animatorsToCheck[i].id))
+                // the check. An entry with no linker has nothing to check.
+                if (animatorsToCheck[i].linker != null && !animatorsToCheck[i].linker.IsInWinState(animatorsToCheck[i].id))
                     return;
             }
             Win();
@@ -81,9 +95,11 @@ namespace MibeMex.Kumo
 
             if (triggerOnlyOnce)
             {
+                linked = false;
                 foreach (var an in animatorsToCheck)
                 {
-                    an.linker.UnLinkCheckAnimation(an.id);
+                    if (an.linker != null)
+                        an.linker.UnLinkCheckAnimation(an.id);
                 }
             }
 
@@ -109,9 +125,11 @@ namespace MibeMex.Kumo
 
             if (triggerOnlyOnce)
             {
+                linked = false;
                 foreach (var an in animatorsToCheck)
                 {
-                    an.linker.UnLinkCheckAnimation(an.id);
+                    if (an.linker != null)
+                        an.linker.UnLinkCheckAnimation(an.id);
                 }
             }
 
@@ -119,7 +137,8 @@ namespace MibeMex.Kumo
             {
                 // Forces each animator into its first valid state so the scene shows the solved
                 // pose.
-                an.linker.animator.Play(an.validAnimation[0]);
+                if (an.linker != null)
+                    an.linker.animator.Play(an.validAnimation[0]);
             }
 
             if (usedByGlobalWin && !wasTrigger)

@@ -89,31 +89,33 @@ namespace MibeMex.Kumo
 
         private IEnumerator AutoRelease(AudioSource source, bool loop = false, System.Func<AudioSource, bool> updateCondition = null, System.Action<int> whenSoundStop = null)
         {
-            // Wait for end of clip
+            // Wait for end of clip; with no clip the source goes straight back to the pool.
             if (source.clip != null)
             {
                 source.Play();
                 if (loop || updateCondition != null)
                 {
-                    // A looping sound with no releaseCondition throws here, because
-                    // updateCondition is null.
-                    yield return new WaitUntil(() => updateCondition(source));
+                    // A looping sound with no releaseCondition is released once it no longer plays.
+                    yield return new WaitUntil(() => updateCondition != null ? updateCondition(source) : !(source && source.isPlaying));
                 }
                 else
                 {
                     // Waits on clip length at its pitch, in scaled time.
                     yield return new WaitForSeconds(source.clip.length / source.pitch);
                 }
-                source.gameObject.SetActive(false);
-                // Moved back under the pool so the source survives if the parent it played under
-                // is destroyed.
-                source.transform.parent = transform;
+            }
+            // A source destroyed with the parent it played under is not taken back.
+            if (source == null)
+                yield break;
+            source.gameObject.SetActive(false);
+            // Moved back under the pool so the source survives if the parent it played under
+            // is destroyed.
+            source.transform.parent = transform;
 
-                _pool.Add(source);
-                if (whenSoundStop != null)
-                {
-                    whenSoundStop(source.clip.GetInstanceID());
-                }
+            _pool.Add(source);
+            if (whenSoundStop != null && source.clip != null)
+            {
+                whenSoundStop(source.clip.GetInstanceID());
             }
         }
     }

@@ -64,6 +64,19 @@ namespace MibeMex.MelteFen
             Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.DownloadListManifest(this.mainManifest, this.downDatas);
         }
 
+        void OnEnable()
+        {
+            // Listens again after a disable; taking the handlers off first keeps Awake's from doubling.
+            if(AndroidTv.IsAndroidTv())
+            {
+                return;
+            }
+            Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadPartCompleted -= this.CompletPart;
+            Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadPartCompleted += this.CompletPart;
+            Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadFailed -= this.Failed;
+            Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadFailed += this.Failed;
+        }
+
         void OnDisable()
         {
 
