@@ -271,7 +271,7 @@ namespace UnityEngine
 
         internal static void Deactivate(Behaviour b, bool stopCoroutines)
         {
-            if (stopCoroutines) foreach (var co in _coroutines) if (co._owner == b) co._done = true;
+            if (stopCoroutines && b is MonoBehaviour m) m.StopAllCoroutines();
             if (!b._onEnabled) return;
             b._onEnabled = false;
             Send(b, "OnDisable");
