@@ -47,7 +47,7 @@ public abstract class GameActions {
 			if(forceEnabled) gm.SetActive(true);
 			// The trigger is only set while the object is active in the hierarchy, so a trigger on
 			// an inactive object without forceEnabled is dropped.
-			if(anim && anim	&& gm.activeInHierarchy) anim.SetTrigger(trigger);
+			if(anim && gm.activeInHierarchy) anim.SetTrigger(trigger);
 		}
 	}
 
@@ -87,14 +87,14 @@ public abstract class GameActions {
 	/// callback back.
 	/// </summary>
 	public static IEnumerator Timer(float time, System.Action<object[]> endCB = null, params object[] datas) {
-		float temp = Time.time;
-		yield return new WaitWhile(delegate{return Time.time-temp<time;});
+		float start = Time.time;
+		yield return new WaitWhile(delegate{return Time.time-start<time;});
 		if(endCB != null) endCB(datas);
 	}
 
 	public static IEnumerator Timer(float time, System.Action endCB = null) {
-		float temp = Time.time;
-		yield return new WaitWhile(delegate{return Time.time-temp<time;});
+		float start = Time.time;
+		yield return new WaitWhile(delegate{return Time.time-start<time;});
 		if(endCB != null) endCB();
 	}
 

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public static class GradientExtensions  {
-    public static Coroutine ChangeColorOverTime(this Gradient t,System.Action<Color> applyColor, float duration)
+    public static Coroutine ChangeColorOverTime(this Gradient gradient,System.Action<Color> applyColor, float duration)
 	{
-	    return CoroutineHolder.instance.StartCoroutine(ChangeGradientOverTime(t, applyColor, duration));
+	    return CoroutineHolder.instance.StartCoroutine(ChangeGradientOverTime(gradient, applyColor, duration));
 	}
 
 	static IEnumerator ChangeGradientOverTime(Gradient gradient , System.Action<Color> applyColor, float duration)

@@ -45,8 +45,8 @@ public class TouchCovfefe : MonoBehaviour {
 		wait = new WaitForEndOfFrame();
 
 		if(startOnAwake)
-		foreach(var other in effects){
-			StartCase(other);
+		foreach(var effect in effects){
+			StartCase(effect);
 		}
 	}
 
@@ -116,8 +116,8 @@ public class TouchCovfefe : MonoBehaviour {
 			transform.rotation = Quaternion.Euler(0,0,_initialOrientation);
 		}else{
 			float percent = time/data.time;
-			float bouceEffect = Bounce(_initialOrientation,data.valueMaxF ,percent,data.movementQt);
-			transform.rotation = Quaternion.Euler(0,0,bouceEffect);
+			float bounceEffect = Bounce(_initialOrientation,data.valueMaxF ,percent,data.movementQt);
+			transform.rotation = Quaternion.Euler(0,0,bounceEffect);
 
 		}
 	}
