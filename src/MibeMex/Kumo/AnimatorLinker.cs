@@ -144,9 +144,9 @@ namespace MibeMex.Kumo
 			{
 				InitializeStaticResources();
 			}
-			foreach(AnimationChange covfefe in covfefe)
+			foreach(AnimationChange change in covfefe)
 			{
-				covfefe.SetTarget();
+				change.SetTarget();
 			}
             onReceiveWater.SetTarget();
             if (_winStates == null)
@@ -233,9 +233,9 @@ namespace MibeMex.Kumo
 						_receiveWater = false;
 						if (myAnimator != null && _currentAnimatorStateID >= 0 && _currentAnimatorStateID < myAnimator.Count)
 						{
-							foreach (AnimatorLinker.ConditionData condition in myAnimator [_currentAnimatorStateID].conditions)
+							foreach (ConditionData condition in myAnimator [_currentAnimatorStateID].conditions)
 							{
-								if (condition.lookingFor == AnimatorLinker.ELookingFor.water)
+								if (condition.lookingFor == ELookingFor.water)
 								{
 									UpdateAnimatorWater (true);
 									break;
@@ -250,9 +250,9 @@ namespace MibeMex.Kumo
                         Debug.Log(_currentAnimatorStateID);
                         if (myAnimator != null && _currentAnimatorStateID >= 0 && _currentAnimatorStateID < myAnimator.Count)
 						{
-							foreach (AnimatorLinker.ConditionData condition in myAnimator [_currentAnimatorStateID].conditions)
+							foreach (ConditionData condition in myAnimator [_currentAnimatorStateID].conditions)
 							{
-								if (condition.lookingFor == AnimatorLinker.ELookingFor.snow)
+								if (condition.lookingFor == ELookingFor.snow)
 								{
 									UpdateAnimatorSnow (true);
 									break;
@@ -289,7 +289,7 @@ namespace MibeMex.Kumo
 	                    float pitch = Mathf.Lerp(pitchMin, pitchMax, quantity / conditionData.data);
 						AudioClip clip = lookingFor == ELookingFor.water ? AUDIOCLIP_WATER_RECEIVE : AUDIOCLIP_SNOW_RECEIVE;
 						if(clip != null)
-	                        GlobalSoundEmmiter.PlaySound(lookingFor == ELookingFor.water ? AUDIOCLIP_WATER_RECEIVE : AUDIOCLIP_SNOW_RECEIVE,
+	                        GlobalSoundEmmiter.PlaySound(clip,
 	                                                     transform.position,
 	                                                     pitch);
 						return;

@@ -81,7 +81,7 @@ namespace MibeMex.Kumo
         {
             _zPositionBackup = transform.position.z;
 
-            if (SystemInfo.supportsGyroscope==true)
+            if (SystemInfo.supportsGyroscope)
             {
                 Input.gyro.enabled = true; 
             }
@@ -160,7 +160,7 @@ namespace MibeMex.Kumo
             float kumoRotation = kumo.transform.eulerAngles.z;
             float cameraRotation = transform.eulerAngles.z;
 
-            var deltaRotation = (kumoRotation) - (cameraRotation);
+            var deltaRotation = kumoRotation - cameraRotation;
             float resultRotation = cameraRotation;
             // Angular speed in degrees per second, from the shortest angle between the two frames,
             // so the wrap past 0/360 counts as a small step.
@@ -236,7 +236,7 @@ namespace MibeMex.Kumo
                 _shakePositionsOrigin = _shakePositionsDest;
                 _shakePositionsDest = UnityEngine.Random.insideUnitSphere.normalized;
 
-                _isShaking = (_shakeDone >= shake.quantity) ? false : true;
+                _isShaking = _shakeDone < shake.quantity;
             }
         }
 
@@ -285,9 +285,9 @@ namespace MibeMex.Kumo
                     {
                         if (background.material != null)
                         {
-                            for (int matererialId = 0; matererialId < background.material.Length; matererialId++)
+                            for (int materialId = 0; materialId < background.material.Length; materialId++)
                             {
-                                background.material[matererialId].color = _instance.backgroundColorByLayerInStrike[layer].Evaluate(time);
+                                background.material[materialId].color = _instance.backgroundColorByLayerInStrike[layer].Evaluate(time);
                             }
                         }
                     }

@@ -41,16 +41,16 @@ namespace MibeMex.Kumo
 
             for (int i = 0; i < animatorsToCheck.Length; i++)
             {
-                List<int> integers = new List<int>();
+                List<int> hashes = new List<int>();
                 foreach (var validAnimation in animatorsToCheck[i].validAnimation)
                 {
                     // Names are turned into hashes so they can be compared with animator state
                     // hashes.
-                    integers.Add(Animator.StringToHash(validAnimation));
+                    hashes.Add(Animator.StringToHash(validAnimation));
                 }
 
                 if (animatorsToCheck[i].linker != null)
-                    animatorsToCheck[i].id = animatorsToCheck[i].linker.LinkCheckAnimation(integers.ToArray(), UpdateAnimators);
+                    animatorsToCheck[i].id = animatorsToCheck[i].linker.LinkCheckAnimation(hashes.ToArray(), UpdateAnimators);
             }
             linked = true;
         }

@@ -47,7 +47,7 @@ namespace MibeMex.Kumo
 
         private static FxPoolData fxRessource;
 
-        private FxPool.FxLinkerRunTime[] fxPoolRuntime;
+        private FxLinkerRunTime[] fxPoolRuntime;
 
 
         void Awake()

@@ -12,7 +12,7 @@ namespace MibeMex.Kumo
         /// Static, so every hen shares it: each turn flips one shared direction with this chance,
         /// which then grows 10% per hen until the next flip.
         /// </summary>
-        static float value = 0.5f;
+        static float flipChance = 0.5f;
         static bool _direction;
 
         private Animator _animator;
@@ -26,13 +26,13 @@ namespace MibeMex.Kumo
                 follower.line = Line._allLine.Find(f => f.gameObject.name == lineName);
                 follower.Attached();
 
-                if (Random.value <= value)
+                if (Random.value <= flipChance)
             {
-                value = 0.66f;
+                flipChance = 0.66f;
                 _direction = !_direction;
                 }
                 else {
-                    value += value / 10f;
+                    flipChance += flipChance / 10f;
                 }
                 if (_direction) {
                     follower.rendererToReverse = gameObject;

@@ -59,12 +59,12 @@ namespace MibeMex.Kumo{
 						ad.PoolOnDeath += AddToPool;
 					}
 					var myFollower = GetComponent<LineFollower>();
-					var thisTableFollower = spawned.GetComponent<LineFollower>();
+					var spawnedFollower = spawned.GetComponent<LineFollower>();
 
 					// The line is copied only when an object is instantiated, not when it is
 					// reused.
-					if(myFollower != null && thisTableFollower != null){
-						thisTableFollower.line = myFollower.line;
+					if(myFollower != null && spawnedFollower != null){
+						spawnedFollower.line = myFollower.line;
 					} 
 
 				}else{

@@ -44,8 +44,6 @@ namespace MibeMex.Kumo{
 		}
 
 		protected override void DelayStart(){
-			Vector3 srasEuler =  Vector3.zero;
-
 			// The wheel gap is measured once here and kept fixed while driving.
 			_distanceBetweenWheels = Vector3.Distance(wheelFront.transform.position,wheelBack.transform.position);
 
@@ -66,9 +64,9 @@ namespace MibeMex.Kumo{
 			wheelBack.Move(-_distanceBetweenWheels);
 
 			Vector2 difference = wheelFront.transform.position - wheelBack.transform.position;
-			float countZRotation = Mathf.Atan2(difference.y, difference.x) * 180 / Mathf.PI;
+			float targetZRotation = Mathf.Atan2(difference.y, difference.x) * Mathf.Rad2Deg;
 
-			float orientation = Mathf.DeltaAngle(transform.eulerAngles.z,countZRotation);
+			float orientation = Mathf.DeltaAngle(transform.eulerAngles.z,targetZRotation);
 			// Moving the body moves the child wheels, so their world positions are saved and
 			// restored afterwards.
 			Vector3 tmpPos = wheelFront.transform.position; 
@@ -77,7 +75,7 @@ namespace MibeMex.Kumo{
 			// The turn rate is deltaAngle²/2 degrees per second. 10° off gives 50°/s, and 2° off
 			// gives 2°/s.
 			orientation = orientation * orientation / 2;
-			transform.eulerAngles = new Vector3(0,0,Mathf.MoveTowardsAngle(transform.eulerAngles.z,countZRotation,orientation*Time.deltaTime));
+			transform.eulerAngles = new Vector3(0,0,Mathf.MoveTowardsAngle(transform.eulerAngles.z,targetZRotation,orientation*Time.deltaTime));
 			// The body is placed so the front wheel's local offset, rotated by the body's own
 			// angle, lands on the front wheel's saved point.
 			transform.position = tmpPos - (transform.rotation*_frontWheelLocalPosition);
