@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections;
 using System;
 using System.IO;
+using MibeMex.Tools;
 
 namespace MibeMex.MelteFen
 {
@@ -21,17 +22,17 @@ namespace MibeMex.MelteFen
         [SerializeField]
         private RectTransform timbrePlace;
 
-        private MibeMex.Tools.AssetsDownloader.DownloadDatas downDatas = new MibeMex.Tools.AssetsDownloader.DownloadDatas();
+        private AssetsDownloader.DownloadDatas downDatas = new AssetsDownloader.DownloadDatas();
 
         private string mainManifest = string.Empty;
 
         private GameObject main;
 
-        private MibeMex.Tools.VerticalLayoutExpand comp;
+        private VerticalLayoutExpand contentLayout;
 
         private List<GameObject> content;
 
-        private Queue<MibeMex.Tools.AssetsDownloader.BundleDatas> queue;
+        private Queue<AssetsDownloader.BundleDatas> queue;
 
         private StampAds stamp;
 
@@ -49,19 +50,19 @@ namespace MibeMex.MelteFen
 
         void Awake()
         {
-            this.queue = new Queue<MibeMex.Tools.AssetsDownloader.BundleDatas>();
+            this.queue = new Queue<AssetsDownloader.BundleDatas>();
             this.content = new List<GameObject>();
             this.mainReady = this.stampReady = false;
             if(AndroidTv.IsAndroidTv())
             {
                 return;
             }
-            Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadPartCompleted += this.CompletPart;
-            Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadFailed += this.Failed;
-            base.StartCoroutine(this.WaitingQueue());
+            AssetsDownloader.Instance.downloadPartCompleted += this.CompletPart;
+            AssetsDownloader.Instance.downloadFailed += this.Failed;
+            StartCoroutine(this.WaitingQueue());
 
-            this.mainManifest = this.link +"/"+ MibeMex.Tools.PlatformIdentifier.platform +"/"+ MibeMex.Tools.PlatformIdentifier.platform + ".manifest";
-            Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.DownloadListManifest(this.mainManifest, this.downDatas);
+            this.mainManifest = this.link +"/"+ PlatformIdentifier.platform +"/"+ PlatformIdentifier.platform + ".manifest";
+            AssetsDownloader.Instance.DownloadListManifest(this.mainManifest, this.downDatas);
         }
 
         void OnEnable()
@@ -71,50 +72,50 @@ namespace MibeMex.MelteFen
             {
                 return;
             }
-            Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadPartCompleted -= this.CompletPart;
-            Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadPartCompleted += this.CompletPart;
-            Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadFailed -= this.Failed;
-            Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadFailed += this.Failed;
+            AssetsDownloader.Instance.downloadPartCompleted -= this.CompletPart;
+            AssetsDownloader.Instance.downloadPartCompleted += this.CompletPart;
+            AssetsDownloader.Instance.downloadFailed -= this.Failed;
+            AssetsDownloader.Instance.downloadFailed += this.Failed;
         }
 
         void OnDisable()
         {
 
             if(this.downDatas != null && this.downDatas.datas != null)
-                foreach (MibeMex.Tools.AssetsDownloader.BundleDatas x in this.downDatas.datas)
+                foreach (AssetsDownloader.BundleDatas x in this.downDatas.datas)
                 {
                     if(x.bundle != null)
                         x.bundle.Unload(true);
                 }
-            if(Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance != null)
+            if(AssetsDownloader.Instance != null)
             {
-                Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadPartCompleted -= this.CompletPart;
-                Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.downloadFailed -= this.Failed;
+                AssetsDownloader.Instance.downloadPartCompleted -= this.CompletPart;
+                AssetsDownloader.Instance.downloadFailed -= this.Failed;
             }
         }
 
-        private void CompletPart(string path, MibeMex.Tools.AssetsDownloader.DownloadDatas datas)
+        private void CompletPart(string path, AssetsDownloader.DownloadDatas datas)
         {
             this.downDatas = datas;
            
             if (path == mainManifest)
             {
-                foreach (MibeMex.Tools.AssetsDownloader.BundleDatas x in datas.datas)
+                foreach (AssetsDownloader.BundleDatas x in datas.datas)
                 {
-                    Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.DownloadBundleManifest(this.link + "/" + MibeMex.Tools.PlatformIdentifier.platform + "/" + x.name + ".manifest", this.downDatas);
+                    AssetsDownloader.Instance.DownloadBundleManifest(this.link + "/" + PlatformIdentifier.platform + "/" + x.name + ".manifest", this.downDatas);
                 }
             }
             else
             {
-                MibeMex.Tools.AssetsDownloader.BundleDatas bundle = GameActions.Find(datas.datas, x => x.name == Path.GetFileNameWithoutExtension(path));
+                AssetsDownloader.BundleDatas bundle = GameActions.Find(datas.datas, x => x.name == Path.GetFileNameWithoutExtension(path));
                 if (bundle.name == mainBundleName)
                 {
-                    this.main = Instantiate(bundle.bundle.LoadAsset<GameObject>(bundle.mainAssetPrefab), this.transform) as GameObject;
+                    this.main = Instantiate(bundle.bundle.LoadAsset<GameObject>(bundle.mainAssetPrefab), this.transform);
                     this.main.SetActive(false);
-                    ReturnHome comp;
-                    if ((comp = GameActions.GetComponentHierarchy<ReturnHome>(this.main.transform)) != null)
-                        comp.root = this.main;
-                    this.comp = GameActions.GetComponentHierarchy<MibeMex.Tools.VerticalLayoutExpand>(this.main.transform);
+                    ReturnHome returnHome;
+                    if ((returnHome = GameActions.GetComponentHierarchy<ReturnHome>(this.main.transform)) != null)
+                        returnHome.root = this.main;
+                    this.contentLayout = GameActions.GetComponentHierarchy<VerticalLayoutExpand>(this.main.transform);
                     this.mainReady = true;
                 }
                 else if (bundle.name == timbreName)
@@ -138,28 +139,28 @@ namespace MibeMex.MelteFen
             }
         }
 
-        private void Failed(string path, MibeMex.Tools.AssetsDownloader.DownloadDatas datas)
+        private void Failed(string path, AssetsDownloader.DownloadDatas datas)
         {
             try
             {
                 GameActions.Find(downDatas.datas, x => x.name == Path.GetFileNameWithoutExtension(path)).shouldUpdate = true;
-                Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.DownloadBundleManifest(path, this.downDatas);
+                AssetsDownloader.Instance.DownloadBundleManifest(path, this.downDatas);
             }
             catch(Exception)
             {
                 if (path == mainManifest)
                 {
-                    if (datas.tries < MibeMex.Tools.AssetsDownloader.maxTries)
-                        Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.DownloadListManifest(path, this.downDatas);
+                    if (datas.tries < AssetsDownloader.maxTries)
+                        AssetsDownloader.Instance.DownloadListManifest(path, this.downDatas);
                     if (datas.datas != null)
                         this.CompletPart(path, datas);
                 }
-                else if (GameActions.Find(this.downDatas.datas, x => x.name == Path.GetFileNameWithoutExtension(path)).tries < MibeMex.Tools.AssetsDownloader.maxTries)
-                    Tools.Singleton<MibeMex.Tools.AssetsDownloader>.Instance.DownloadBundleManifest(path, this.downDatas);
+                else if (GameActions.Find(this.downDatas.datas, x => x.name == Path.GetFileNameWithoutExtension(path)).tries < AssetsDownloader.maxTries)
+                    AssetsDownloader.Instance.DownloadBundleManifest(path, this.downDatas);
             }
         }
 
-        private System.Collections.IEnumerator WaitingQueue()
+        private IEnumerator WaitingQueue()
         {
             yield return new WaitUntil(() => this.mainReady);
             while(this.queue.Count > 0)
@@ -168,26 +169,26 @@ namespace MibeMex.MelteFen
             }
         }
 
-        private void LoadAsset(MibeMex.Tools.AssetsDownloader.BundleDatas bundle)
+        private void LoadAsset(AssetsDownloader.BundleDatas bundle)
         {
-            GameObject inst = Instantiate(bundle.bundle.LoadAsset<GameObject>(bundle.mainAssetPrefab), this.comp.transform) as GameObject;
+            GameObject inst = Instantiate(bundle.bundle.LoadAsset<GameObject>(bundle.mainAssetPrefab), this.contentLayout.transform);
             inst.name = bundle.value.ToString();
             inst.SetActive(true);
-            Tools.AssetsResources res = GameActions.GetComponentHierarchy<Tools.AssetsResources>(inst.transform);
+            AssetsResources res = GameActions.GetComponentHierarchy<AssetsResources>(inst.transform);
             if(res != null)
             {
                 res.VersionDifference = bundle.version - bundle.oldVersion;
-                res.Link = this.link + "/" + MibeMex.Tools.PlatformIdentifier.platform + "/";
+                res.Link = this.link + "/" + PlatformIdentifier.platform + "/";
             }
             this.content.Add(inst);
             foreach (GameObject x in this.content)
             {
-                int temp = int.Parse(x.name.ToString());
-                if (temp > bundle.value && inst.transform.GetSiblingIndex() > x.transform.GetSiblingIndex())
+                int otherValue = int.Parse(x.name);
+                if (otherValue > bundle.value && inst.transform.GetSiblingIndex() > x.transform.GetSiblingIndex())
                 {
                     inst.transform.SetSiblingIndex(x.transform.GetSiblingIndex());
                 }
-                else if (temp < bundle.value && inst.transform.GetSiblingIndex() < x.transform.GetSiblingIndex())
+                else if (otherValue < bundle.value && inst.transform.GetSiblingIndex() < x.transform.GetSiblingIndex())
                 {
                     x.transform.SetSiblingIndex(inst.transform.GetSiblingIndex());
                 }
