@@ -228,7 +228,7 @@ namespace MibeMex.Tools
 
                 // Assignment inside the condition: the flag stays set so that a later retry
                 // downloads again.
-                if ((bundleDatas.shouldUpdate || (bundleDatas.shouldUpdate = DownManifestNewer(www.text, bundleDatas.name + ".manifest"))))
+                if (bundleDatas.shouldUpdate || (bundleDatas.shouldUpdate = DownManifestNewer(www.text, bundleDatas.name + ".manifest")))
                 {
                     // The previous version is recorded before the manifest is overwritten.
                     if (File.Exists(assetsCachePath + bundleDatas.name + ".manifest"))
@@ -308,9 +308,7 @@ namespace MibeMex.Tools
             // missing.
             datas.version = GetVersionFile(pathFile + ".manifest");
 
-            var i = datas.bundle.GetAllAssetNames();
-
-            foreach (var name in i)
+            foreach (var name in datas.bundle.GetAllAssetNames())
             {
                 // The first asset whose name contains ".prefab" becomes the main asset; if there
                 // is none, the previous value is kept.

@@ -39,7 +39,7 @@ namespace MibeMex.Tools
 				size += (transform.childCount-1) * layout.spacing;
 				// Child heights are read as they stand, so a child that resizes without a change
 				// in count leaves the total stale.
-				foreach(Transform obj in transform) size += (obj.gameObject.transform as RectTransform).rect.height;
+				foreach(Transform obj in transform) size += (obj as RectTransform).rect.height;
 			}
 			(transform as RectTransform).sizeDelta = new Vector2(0f, (int)size);
 		}

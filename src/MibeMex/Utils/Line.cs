@@ -61,17 +61,17 @@ namespace MibeMex.Utils
 			/// Position goes through one transform and both tangents through another, so the two
 			/// may differ.
 			/// </summary>
-			public Node(Node from, Transform offsetPosition, Transform offsetTanget) {
+			public Node(Node from, Transform offsetPosition, Transform offsetTangent) {
 				this.mode = from.mode;
 				position = offsetPosition.TransformPoint(from.position);
-				tangentLeft = offsetTanget.TransformPoint(from.tangentLeft);
-				tangentRight = offsetTanget.TransformPoint(from.tangentRight);
+				tangentLeft = offsetTangent.TransformPoint(from.tangentLeft);
+				tangentRight = offsetTangent.TransformPoint(from.tangentRight);
 			}
 			public Node(Node from) {
 				this.mode = from.mode;
-				position = (from.position);
-				tangentLeft = (from.tangentLeft);
-				tangentRight = (from.tangentRight);
+				position = from.position;
+				tangentLeft = from.tangentLeft;
+				tangentRight = from.tangentRight;
 			}
 
 		}
@@ -265,15 +265,14 @@ namespace MibeMex.Utils
         }
 
         /// <summary>
-        /// Cubic bezier through nodeA, nodeB, tangentA, tangenteB in that order; the names do not
-        /// match the roles passed in by BreakDown.
+        /// Cubic bezier from nodeA to nodeB, pulled toward tangentA and then tangentB.
         /// </summary>
-        Vector3 GetBezierPositionAt(Vector3 nodeA, Vector3 nodeB, Vector3 tangentA, Vector3 tangenteB, float dist)
+        Vector3 GetBezierPositionAt(Vector3 nodeA, Vector3 tangentA, Vector3 tangentB, Vector3 nodeB, float dist)
         {
             dist = Mathf.Clamp01(dist);
             float u = 1 - dist;
 
-            return u * u * u * nodeA + 3 * u * u * dist * nodeB + 3 * u * dist * dist * tangentA + dist * dist * dist * tangenteB;
+            return u * u * u * nodeA + 3 * u * u * dist * tangentA + 3 * u * dist * dist * tangentB + dist * dist * dist * nodeB;
         }
 
         /// <summary>
@@ -290,7 +289,6 @@ namespace MibeMex.Utils
                 return GetWorldPosition(1, _breakNodes.Count - 2);
             }
             if (segmentID < 0) {
-                segmentID = 0;
                 return GetWorldPosition(0, 0);
             }
             return transform.TransformPoint(Vector3.Lerp(_breakNodes[segmentID].position, _breakNodes[segmentID + 1].position, progressionInSegment));
